@@ -78,10 +78,11 @@ namespace RoR2
 
     static class Hits
     {
-        /// <summary>Live hurtboxes on live bodies, one per entity when asked.</summary>
+        /// <summary>Live hurtboxes of live bodies in the world (not of a prefab), one per entity when asked.</summary>
         internal static IEnumerable<HurtBox> All(int layerMask, bool distinct = true)
         {
-            var found = UnityEngine.Object.FindObjectsOfType<HurtBox>().Where(h => h.healthComponent && h.healthComponent.alive && h.collider
+            var found = UnityEngine.Object.FindObjectsOfType<HurtBox>().Where(h => h.healthComponent && h.healthComponent.alive
+                && !h.healthComponent.gameObject.IsPrefab && h.collider
                 && h.collider.enabled && (layerMask & (1 << h.gameObject.layer)) != 0);
             return distinct ? found.GroupBy(h => h.healthComponent).Select(g => g.First()) : found;
         }
