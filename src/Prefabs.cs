@@ -103,7 +103,7 @@ namespace Skarner
             jumpDecalMat.SetFloat("_DecalLayer", 1);
             jumpDecalMat.SetFloat("_DecalBlendMode", 0);
             jumpDecalMat.SetFloat("_DecalSrcBlend", (float)UnityEngine.Rendering.BlendMode.SrcAlpha);
-            jumpDecalMat.SetFloat("_DecalDstBlend ", (float)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
+            jumpDecalMat.SetFloat("_DecalDstBlend", (float)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
             jumpDecalMat.SetFloat("_NormalBlendMode", 0);
 
             jumpDecalMat.SetTexture("_MaskTex", Assets.Load<Texture2D>("groundcrack_mask"));
