@@ -97,11 +97,11 @@ namespace Skarner
 						if (motor)
 						{
 							// The original layer is saved so OnExit can restore it. The held body
-							// goes on fakeActor, and our own motor rebuilds its collidable layers
+							// goes on fakeActor, and its own motor rebuilds its collidable layers
 							// to pick up that change.
 							layers.Add(motor.gameObject.layer);
 							motor.gameObject.layer = LayerIndex.fakeActor.intVal;
-							base.characterMotor.Motor.RebuildCollidableLayers();
+							motor.Motor.RebuildCollidableLayers();
 						}
 					}
 
