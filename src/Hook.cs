@@ -37,14 +37,14 @@ namespace Skarner
         }
         private static void GlobalEventManager_onServerDamageDealt(DamageReport damageReport)
         {
-            // Each quake hit adds one stack, capped at 4, and refreshes every stack to 4 seconds
+            // Each quake hit adds one stack, capped at 3, and refreshes every stack to 4 seconds
             // by clearing and re-adding them.
             if(damageReport.attacker && damageReport.victim && damageReport.victim.body && DamageAPI.HasModdedDamageType(damageReport.damageInfo, Prefabs.quakeDMG))
             {
                 int count = damageReport.victim.body.GetBuffCount(Prefabs.quake);
                 count += 1;
                 damageReport.victim.body.ClearTimedBuffs(Prefabs.quake);
-                for (int i = 0; i < Math.Min(4, count); i++)
+                for (int i = 0; i < Math.Min(3, count); i++)
                 {
                     damageReport.victim.body.AddTimedBuff(Prefabs.quake, 4f);
                 }
