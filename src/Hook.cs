@@ -17,7 +17,7 @@ namespace Skarner
 
         private static void RecalculateStatsAPI_GetStatCoefficients(CharacterBody sender, RecalculateStatsAPI.StatHookEventArgs args)
         {
-            if (sender.baseNameToken == "SkarnerBody")
+            if (sender.baseNameToken == "SKARNER_NAME")
             {
                 HealthComponent health = sender.healthComponent;
                 // Adds one damage step per multiple of base health beyond the first, e.g. full
