@@ -124,8 +124,9 @@ namespace Skarner.Example
                 case "press": pressed[Skill(1)] = true; break;
                 case "hold":
                     int slot = Skill(1);
+                    float seconds = F(2);
                     held[slot] = true;
-                    Wait(F(2));
+                    Wait(seconds);
                     held[slot] = false;
                     break;
                 case "wait": Wait(F(1)); break;

@@ -13,8 +13,8 @@ namespace UnityEngine.Networking
     public static class NetworkServer
     {
         public static bool active => true;
-        /// <summary>Every object is already in the one world, so spawning only checks it exists.</summary>
-        public static void Spawn(GameObject obj) { if (!obj) throw new System.ArgumentNullException(nameof(obj)); }
+        /// <summary>Every object is already in the one world, so there is nothing to send.</summary>
+        public static void Spawn(GameObject obj) { }
     }
 
     public class NetworkWriter

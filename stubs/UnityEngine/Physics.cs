@@ -80,10 +80,10 @@ namespace UnityEngine
     public static class Physics
     {
         static readonly int[] ignored = new int[32];
-        public static void IgnoreLayerCollision(int a, int b, bool ignore = true)
+        public static void IgnoreLayerCollision(int a, int b)
         {
-            if (ignore) { ignored[a] |= 1 << b; ignored[b] |= 1 << a; }
-            else { ignored[a] &= ~(1 << b); ignored[b] &= ~(1 << a); }
+            ignored[a] |= 1 << b;
+            ignored[b] |= 1 << a;
         }
         public static bool GetIgnoreLayerCollision(int a, int b) => (ignored[a] & (1 << b)) != 0;
 

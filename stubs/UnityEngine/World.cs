@@ -126,17 +126,11 @@ namespace UnityEngine
         /// </summary>
         internal static Object Copy(Object original, bool asPrefab, Action<Transform> place = null)
         {
-            if (original is Component comp)
-            {
-                var index = comp.gameObject.components.IndexOf(comp);
-                return ((GameObject)Copy(comp.gameObject, asPrefab, place)).components[index];
-            }
             if (!(original is GameObject source)) return original.CloneAsset();
             var map = new Dictionary<object, object>();
             var root = CopyTree(source, map);
             root.name = source.name + "(Clone)";
             root.prefab = asPrefab;
-            root.active = source.active;
             foreach (var pair in map.Where(p => p.Key is Component && !(p.Key is Transform)).ToArray())
                 CopyFields(pair.Key, pair.Value, pair.Key.GetType(), map);
             place?.Invoke(root.transform);
