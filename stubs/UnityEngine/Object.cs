@@ -158,6 +158,5 @@ namespace UnityEngine
     {
         public static float fixedDeltaTime = 1f / 60f;
         public static float deltaTime => fixedDeltaTime;
-        public static float time, fixedTime;
     }
 }

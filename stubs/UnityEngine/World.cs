@@ -23,7 +23,6 @@ namespace UnityEngine
         {
             StartPending();
             foreach (var b in Running()) if (b.started) Call(b, "FixedUpdate");
-            Time.time = Time.fixedTime += Time.fixedDeltaTime;
             StartPending();
             foreach (var b in Running()) if (b.started) Call(b, "Update");
             var list = pending.ToArray();
