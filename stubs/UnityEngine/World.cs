@@ -40,7 +40,14 @@ namespace UnityEngine
         static IEnumerable<Behaviour> Running() => LiveObjects().SelectMany(g => g.components).OfType<Behaviour>()
             .OrderBy(Order).ThenBy(b => b.seq).ToArray().Where(b => b && b.enabled && b.gameObject.activeInHierarchy);
 
-        static int Order(Behaviour b) => b.GetType().GetCustomAttribute<DefaultExecutionOrder>()?.order ?? 0;
+        static readonly Dictionary<Type, int> orders = new Dictionary<Type, int>();
+        static int Order(Behaviour b)
+        {
+            var type = b.GetType();
+            if (!orders.TryGetValue(type, out var order))
+                orders[type] = order = type.GetCustomAttribute<DefaultExecutionOrder>()?.order ?? 0;
+            return order;
+        }
 
         static void StartPending()
         {
