@@ -53,7 +53,6 @@ namespace Skarner
             skinSkeleton = childLocator.FindChild("skin03Armature");
             
             footstepHandler = GetComponent<FootstepHandler>();
-            sfxLocator = GetComponent<SfxLocator>();
             animator = GetComponent<Animator>();
             characterModel = GetComponent<CharacterModel>();
 
@@ -62,6 +61,7 @@ namespace Skarner
             if(body)
             {
                 interactor = body.GetComponent<Interactor>();
+                sfxLocator = body.GetComponent<SfxLocator>();
 
                 CameraTargetParams cameraTargetParams = body.GetComponent<CameraTargetParams>();
                 if(cameraTargetParams)

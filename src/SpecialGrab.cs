@@ -28,6 +28,7 @@ namespace Skarner
 
 		Dictionary<CharacterBody, object> hits = new Dictionary<CharacterBody, object>();
 		List<int> layers = new List<int>();
+		HashSet<CharacterBody> buffed = new HashSet<CharacterBody>();
 
 		List<TemporaryOverlayInstance> overlays = new List<TemporaryOverlayInstance>();
 		SBehaviour behaviour;
@@ -153,6 +154,7 @@ namespace Skarner
 						GlobalEventManager.instance.OnHitEnemy(damageInfo, health.gameObject);
 						GlobalEventManager.instance.OnHitAll(damageInfo, health.gameObject);
 						hurtbox.healthComponent.body.AddBuff(Prefabs.dmgBuff);
+						buffed.Add(hurtbox.healthComponent.body);
 					}
 
 					AkSoundEngine.PostEvent("Play_sfx_Skarner_SkarnerR_hitlocation", health.gameObject);
@@ -228,6 +230,14 @@ namespace Skarner
 				foreach (var i in overlays)
 				{
 					i?.Destroy();
+				}
+				// Bodies hit but not held lose the buff here; the held ones lose it below.
+				foreach (var b in buffed)
+				{
+					if (b && !this.hits.ContainsKey(b))
+					{
+						b.RemoveBuff(Prefabs.dmgBuff);
+					}
 				}
 				for (int i = 0; i < this.hits.Count; i++)
 				{

@@ -14,6 +14,7 @@ namespace Skarner.Tests
             Assert.Equal(12f, p.damage);
             Assert.Equal(1.5f, model.localScale.x, 3);
             Assert.Equal(-12f, p.GetComponent<CameraTargetParams>().cameraParams.data.idealLocalCameraPos.value.z, 3);
+            Assert.Equal("Play_char_land", p.GetComponent<SfxLocator>().landingSound);
 
             play.Run("level 10\nspawn walker 0 0 5\nhold primary 0.1");
             Assert.Equal(553f, p.healthComponent.fullHealth);
@@ -25,8 +26,10 @@ namespace Skarner.Tests
             Assert.Equal(2.4f * mult, p.aimOriginTransform.localPosition.y, 3);
             Assert.Equal(8.20f, p.GetComponent<Interactor>().maxInteractionDistance, 2);
             Assert.Equal("Play_beetle_queen_step", model.GetComponent<FootstepHandler>().baseFootstepString);
+            Assert.Equal("Play_char_land", p.GetComponent<SfxLocator>().landingSound);
             play.Run("level 32\nwait 0.1");
             Assert.Equal("Play_moonBrother_step", model.GetComponent<FootstepHandler>().baseFootstepString);
+            Assert.Equal("Play_gravekeeper_land", p.GetComponent<SfxLocator>().landingSound);
         }
 
         [Fact]

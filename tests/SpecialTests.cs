@@ -55,6 +55,10 @@ namespace Skarner.Tests
             Assert.Empty(walker.modelLocator.modelTransform.GetComponent<CharacterModel>().temporaryOverlays);
             Assert.Equal(LayerIndex.body.intVal, walker.gameObject.layer);
             Assert.True(walker.characterMotor.velocity.z > 50f);
+            Assert.False(play.Enemy(4).HasBuff(Prefabs.dmgBuff));
+            Assert.False(play.Enemy(5).HasBuff(Prefabs.dmgBuff));
+            play.Run("wait 1\npress secondary\nwait 0.5");
+            Assert.Equal("hit Skarner -> champion5 50.40 quake", play.Hits("champion5").Last());
         }
 
         [Fact]
