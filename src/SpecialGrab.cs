@@ -231,10 +231,10 @@ namespace Skarner
 				{
 					i?.Destroy();
 				}
-				// Bodies hit but not held lose the buff here; the held ones lose it below.
+				// Every body given the buff in OnEnter loses it, held or not.
 				foreach (var b in buffed)
 				{
-					if (b && !this.hits.ContainsKey(b))
+					if (b)
 					{
 						b.RemoveBuff(Prefabs.dmgBuff);
 					}
@@ -250,10 +250,6 @@ namespace Skarner
 
 					if (c && value != null)
 					{
-						if (c)
-						{
-							c.RemoveBuff(Prefabs.dmgBuff);
-						}
 						if (motor)
 						{
 							motor.disableAirControlUntilCollision = false;
