@@ -322,7 +322,7 @@ namespace Skarner
                 item.isBullseye = true;
                 item.damageModifier = HurtBox.DamageModifier.Normal;
                 item.hurtBoxGroup = hurtBoxGroup;
-                item.indexInGroup = 0;
+                item.indexInGroup = (short)list.Count;
                 // This is overwritten on every pass, so the main hurtbox ends up being the last
                 // collider found.
                 hurtBoxGroup.mainHurtBox = item;

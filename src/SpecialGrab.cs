@@ -97,10 +97,9 @@ namespace Skarner
 						}
 						if (motor)
 						{
-							// The original layer is saved so OnExit can restore it. The held body
-							// goes on fakeActor, and its own motor rebuilds its collidable layers
-							// to pick up that change.
-							layers.Add(motor.gameObject.layer);
+							// The original layer, saved with the hold above, is restored in OnExit.
+							// The held body goes on fakeActor, and its own motor rebuilds its
+							// collidable layers to pick up that change.
 							motor.gameObject.layer = LayerIndex.fakeActor.intVal;
 							motor.Motor.RebuildCollidableLayers();
 						}

@@ -114,7 +114,7 @@ namespace Skarner
 			}
 
 			// The hit count is passed on because it sets the slam damage.
-			if (((isAuthority && base.fixedAge >= duration) || (base.fixedAge >= 0.2f && base.inputBank.skill3.justPressed)) || raycast)
+			if (isAuthority && ((base.fixedAge >= duration) || (base.fixedAge >= 0.2f && base.inputBank.skill3.justPressed) || raycast))
 			{
 				outer.SetNextState(new UtilityEnd { hitCount = hits.Count });
 			}
@@ -178,6 +178,7 @@ namespace Skarner
 					if (motor || rigidmotor)
 					{ 
 						hits.Add(health.body, (motor ? motor : (object)rigidmotor));
+						layers.Add(health.gameObject.layer);
 					}
 
 					if (NetworkServer.active)
@@ -187,7 +188,6 @@ namespace Skarner
 
 					if (motor)
 					{
-						layers.Add(motor.gameObject.layer);
 						motor.gameObject.layer = LayerIndex.fakeActor.intVal;
 						motor.Motor.RebuildCollidableLayers();
 
@@ -243,7 +243,7 @@ namespace Skarner
 			base.characterMotor.rootMotion += (direction + downForce) * num4;
 			base.characterMotor.rootMotion += Vector3.down * num4;
 
-			animator.SetFloat("chargeSpeed", Util.Remap(moveSpeedStat, 3f, 30f, behaviour.minMoveSpeed, behaviour.maxMoveSpeed));
+			animator.SetFloat("chargeSpeed", Util.Remap(moveSpeedStat, 3f, 30f, behaviour.minMoveSpeed, behaviour.maxMoveSpeed) / mult);
 			animator.SetBool("isGrounded", isGrounded);
 		}
 

@@ -20,6 +20,10 @@ namespace Skarner.Tests
             Assert.Null(play.Enemy(1).transform.parent);
             Assert.True(play.Enemy(1).characterMotor.enabled);
             Assert.True(play.Enemy(1).transform.position.z > 20f);
+            var flyerFirst = new Play("spawn flyer 0 0 6\nspawn walker 0.5 0 12\npress utility\nwait 4.5");
+            Assert.Null(flyerFirst.Enemy(2).transform.parent);
+            Assert.Equal(RoR2.LayerIndex.body.intVal, flyerFirst.Enemy(2).gameObject.layer);
+            Assert.True(flyerFirst.Enemy(2).characterMotor.enabled);
         }
 
         [Fact]
