@@ -89,6 +89,7 @@ namespace Skarner
 						if (motor || rigidmotor)
 						{
 							this.hits.Add(health.body, (motor ? motor : (object)rigidmotor));
+							layers.Add(health.gameObject.layer);
 						}
 						if (NetworkServer.active)
 						{
