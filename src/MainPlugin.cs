@@ -75,15 +75,15 @@ namespace Skarner
             // The Merc body is cloned so the prefab keeps its CharacterBody, HealthComponent,
             // motors and state machines, which the GetComponent calls below rely on.
             // WaitForCompletion blocks until the asset has loaded.
-            GameObject gameObject = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Merc/MercBody.prefab").WaitForCompletion();
+            GameObject mercBody = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Merc/MercBody.prefab").WaitForCompletion();
 
             // Passing true registers the clone as a network prefab, so it can be spawned in
             // multiplayer.
-            characterPrefab = PrefabAPI.InstantiateClone(gameObject, "SkarnerBody", true);
+            characterPrefab = PrefabAPI.InstantiateClone(mercBody, "SkarnerBody", true);
             // Lets the owning client drive its own body instead of waiting on the server.
             characterPrefab.GetComponent<NetworkIdentity>().localPlayerAuthority = true;
 
-            SBehaviour behavior = characterPrefab.AddComponent<SBehaviour>();
+            characterPrefab.AddComponent<SBehaviour>();
 
             //destroy transforms that were inherited from the clone, but don't exist for our character
             Destroy(characterPrefab.transform.Find("ModelBase").gameObject);
@@ -95,30 +95,30 @@ namespace Skarner
             AnimationEvents evts = model.AddComponent<AnimationEvents>();
             evts.soundCenter = model;
 
-            ModelBehaviour behaviour = model.AddComponent<ModelBehaviour>();
+            model.AddComponent<ModelBehaviour>();
 
             GameObject modelBase = new GameObject("ModelBase");
             modelBase.transform.parent = characterPrefab.transform;
             // Moves the model down 0.94 units and scales it by 1.5. Children inherit that scale,
             // so the AimOrigin's local y of 2.4 works out to 2.4 * 1.5 - 0.94 = 2.66 units above
             // the body root.
-            modelBase.transform.localPosition = new Vector3(0f, 0f - 0.94f, 0f);
+            modelBase.transform.localPosition = new Vector3(0f, -0.94f, 0f);
             modelBase.transform.localRotation = Quaternion.identity;
             modelBase.transform.localScale = Vector3.one * 1.5f;
 
-            GameObject cameraPivot = new GameObject("AimOrigin");
-            cameraPivot.transform.parent = modelBase.transform;
-            cameraPivot.transform.localPosition = new Vector3(0f, 2.4f, 0f);
-            cameraPivot.transform.localRotation = Quaternion.identity;
-            cameraPivot.transform.localScale = Vector3.one;
+            GameObject aimOrigin = new GameObject("AimOrigin");
+            aimOrigin.transform.parent = modelBase.transform;
+            aimOrigin.transform.localPosition = new Vector3(0f, 2.4f, 0f);
+            aimOrigin.transform.localRotation = Quaternion.identity;
+            aimOrigin.transform.localScale = Vector3.one;
 
             // The model is put under ModelBase so it takes that offset and the 1.5 scale, and
             // CharacterDirection turns it through ModelBase.
-            Transform transform = model.transform;
-            transform.parent = modelBase.transform;
-            transform.localPosition = Vector3.zero;
-            transform.localScale = Vector3.one;
-            transform.localRotation = Quaternion.identity;
+            Transform modelTransform = model.transform;
+            modelTransform.parent = modelBase.transform;
+            modelTransform.localPosition = Vector3.zero;
+            modelTransform.localScale = Vector3.one;
+            modelTransform.localRotation = Quaternion.identity;
 
             CharacterDirection characterDirection = characterPrefab.GetComponent<CharacterDirection>();
             characterDirection.targetTransform = modelBase.transform;
@@ -189,7 +189,7 @@ namespace Skarner
 
             bodyComponent.hideCrosshair = false;
 
-            bodyComponent.aimOriginTransform = cameraPivot.transform;
+            bodyComponent.aimOriginTransform = aimOrigin.transform;
 
             bodyComponent.hullClassification = HullClassification.Human;
 
@@ -227,7 +227,7 @@ namespace Skarner
             CameraTargetParams cameraTargetParams = characterPrefab.GetComponent<CameraTargetParams>();
             // Instantiate copies the Merc's camera params, so the edit below doesn't change the
             // Merc's own camera.
-            cameraTargetParams.cameraParams = Instantiate(gameObject.GetComponent<CameraTargetParams>().cameraParams);
+            cameraTargetParams.cameraParams = Instantiate(mercBody.GetComponent<CameraTargetParams>().cameraParams);
             // Puts the camera 12 units behind the pivot.
             cameraTargetParams.cameraParams.data.idealLocalCameraPos = Vector3.forward * -12f;
             // The inherited CameraPivot was destroyed above, so no pivot is set here.
@@ -236,7 +236,7 @@ namespace Skarner
             cameraTargetParams.dontRaycastToPivot = false;
 
             ModelLocator modelLocator = characterPrefab.GetComponent<ModelLocator>();
-            modelLocator.modelTransform = transform;
+            modelLocator.modelTransform = modelTransform;
             modelLocator.modelBaseTransform = modelBase.transform;
             modelLocator.dontReleaseModelOnDeath = false;
             modelLocator.autoUpdateModelTransform = true;
@@ -248,12 +248,12 @@ namespace Skarner
             ChildLocator childLocator = model.GetComponent<ChildLocator>();
 
             CharacterModel characterModel = model.AddComponent<CharacterModel>();
-            SkinnedMeshRenderer[] componentsInChildren = model.GetComponentsInChildren<SkinnedMeshRenderer>();
+            SkinnedMeshRenderer[] renderers = model.GetComponentsInChildren<SkinnedMeshRenderer>();
             List<CharacterModel.RendererInfo> rendererInfos = new List<CharacterModel.RendererInfo>();
 
-            for (int i = 0; i < componentsInChildren.Length; i++)
+            for (int i = 0; i < renderers.Length; i++)
             {
-                SkinnedMeshRenderer skinnedMeshRenderer = componentsInChildren[i];
+                SkinnedMeshRenderer skinnedMeshRenderer = renderers[i];
 
                 // Each renderer gets its own material built from its current main texture. This
                 // runs before the RendererInfo is built so defaultMaterial points at the new
@@ -269,7 +269,7 @@ namespace Skarner
                 });
 
                 //only the base mesh is shown by default, skins enable their own
-                if ((skinnedMeshRenderer).name != "base")
+                if (skinnedMeshRenderer.name != "base")
                 {
                     // This relies on the mesh names matching the names given to the skins below
                     // ("base", "skin01" to "skin05").
@@ -285,7 +285,7 @@ namespace Skarner
             characterModel.invisibilityCount = 0;
             characterModel.temporaryOverlays = new List<TemporaryOverlayInstance>();
             // Throws if the model has no SkinnedMeshRenderer.
-            characterModel.mainSkinnedMeshRenderer = componentsInChildren[0];
+            characterModel.mainSkinnedMeshRenderer = renderers[0];
 
             // These tokens must match the names passed to the skin definitions below.
             LanguageAPI.Add("SKARNERBODY_DEFAULT_SKIN_NAME", "Default");
@@ -301,19 +301,19 @@ namespace Skarner
             // since skinIndex is 0.
             skinController.skins = new SkinDef[6]
             {
-                Skins.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(componentsInChildren, model, "SKARNERBODY_DEFAULT_SKIN_NAME", "base", baseRendererInfos)),
-                Skins.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(componentsInChildren, model, "SKARNERBODY_SKIN01_NAME", "skin01", baseRendererInfos)),
-                Skins.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(componentsInChildren, model, "SKARNERBODY_SKIN02_NAME", "skin02", baseRendererInfos)),
-                Skins.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(componentsInChildren, model, "SKARNERBODY_SKIN03_NAME", "skin03", baseRendererInfos)),
-                Skins.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(componentsInChildren, model, "SKARNERBODY_SKIN04_NAME", "skin04", baseRendererInfos)),
-                Skins.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(componentsInChildren, model, "SKARNERBODY_SKIN05_NAME", "skin05", baseRendererInfos))
+                Skins.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(renderers, model, "SKARNERBODY_DEFAULT_SKIN_NAME", "base", baseRendererInfos)),
+                Skins.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(renderers, model, "SKARNERBODY_SKIN01_NAME", "skin01", baseRendererInfos)),
+                Skins.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(renderers, model, "SKARNERBODY_SKIN02_NAME", "skin02", baseRendererInfos)),
+                Skins.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(renderers, model, "SKARNERBODY_SKIN03_NAME", "skin03", baseRendererInfos)),
+                Skins.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(renderers, model, "SKARNERBODY_SKIN04_NAME", "skin04", baseRendererInfos)),
+                Skins.CreateNewSkinDef(Utils.CreateNewSkinDefInfo(renderers, model, "SKARNERBODY_SKIN05_NAME", "skin05", baseRendererInfos))
             };
 
             //An array of hurtboxes
-            Collider[] componentsInChildren2 = model.GetComponentsInChildren<Collider>();
+            Collider[] colliders = model.GetComponentsInChildren<Collider>();
             HurtBoxGroup hurtBoxGroup = model.AddComponent<HurtBoxGroup>();
             var list = new List<HurtBox>();
-            foreach (var col in componentsInChildren2)
+            foreach (var col in colliders)
             {
                 HurtBox item = col.gameObject.AddComponent<HurtBox>();
                 // The entityPrecise layer is the one precise hit checks test against.
@@ -435,8 +435,8 @@ namespace Skarner
 
             // The AI master is cloned from Commando's, so it keeps Commando's AI behaviour and
             // only the body is swapped.
-            GameObject gameObject = Prefabs.Load<GameObject>("RoR2/Base/Commando/CommandoMonsterMaster.prefab");
-            GameObject masterObject = PrefabAPI.InstantiateClone(gameObject, "SkarnerMaster", true);
+            GameObject commandoMaster = Prefabs.Load<GameObject>("RoR2/Base/Commando/CommandoMonsterMaster.prefab");
+            GameObject masterObject = PrefabAPI.InstantiateClone(commandoMaster, "SkarnerMaster", true);
 
             ContentAddition.AddMaster(masterObject);
 
@@ -474,7 +474,7 @@ namespace Skarner
         {
             // DestroyImmediate is used because Destroy is deferred; the GenericSkills inherited
             // from the Merc would otherwise still exist while the new ones are added.
-            foreach (var skillLocator in characterPrefab.GetComponentsInChildren<GenericSkill>()) DestroyImmediate(skillLocator);
+            foreach (var skill in characterPrefab.GetComponentsInChildren<GenericSkill>()) DestroyImmediate(skill);
 
             PassiveSetup();
             PrimarySetup();
