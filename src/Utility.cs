@@ -23,8 +23,8 @@ namespace Skarner
 
 		Vector3 direction;
 
-		uint ID;
-		uint ID2;
+		uint loopSoundID;
+		uint footstepSoundID;
 
 		AnimationCurve curve = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
 		Animator animator;
@@ -51,8 +51,8 @@ namespace Skarner
 
 			mult = GetModelTransform().GetComponent<ModelBehaviour>().multCapped;
 
-			ID = AkSoundEngine.PostEvent("Play_sfx_Skarner_SkarnerEMovement_loop", gameObject);
-			ID2 = AkSoundEngine.PostEvent("Play_sfx_Skarner_SkarnerEMovement_footstep", gameObject);
+			loopSoundID = AkSoundEngine.PostEvent("Play_sfx_Skarner_SkarnerEMovement_loop", gameObject);
+			footstepSoundID = AkSoundEngine.PostEvent("Play_sfx_Skarner_SkarnerEMovement_footstep", gameObject);
 
 			behaviour = GetComponent<SBehaviour>();
 
@@ -70,9 +70,9 @@ namespace Skarner
 
 			direction = GetAimRay().direction;
 
-			var t = GetModelTransform();
+			var modelTransform = GetModelTransform();
 
-			dashEffect = GameObject.Instantiate(Prefabs.dashEffect, t.position, Quaternion.LookRotation(characterDirection.forward), t);
+			dashEffect = GameObject.Instantiate(Prefabs.dashEffect, modelTransform.position, Quaternion.LookRotation(characterDirection.forward), modelTransform);
 		}
 		public override void Update()
 		{
@@ -100,9 +100,9 @@ namespace Skarner
 
 			// A surface only counts as a wall when its normal is at least 60° from up. A 45° ramp
 			// (dot 0.71) does not stop the charge.
-			bool raycast = Physics.Raycast(characterBody.corePosition + Vector3.up * behaviour.upImpactDistance * mult, characterDirection.forward, out RaycastHit r, behaviour.impactDistance * mult, LayerIndex.world.mask) && Vector3.Dot(r.normal, Vector3.up) <= 0.5f;
+			bool hitWall = Physics.Raycast(characterBody.corePosition + Vector3.up * behaviour.upImpactDistance * mult, characterDirection.forward, out RaycastHit wallHit, behaviour.impactDistance * mult, LayerIndex.world.mask) && Vector3.Dot(wallHit.normal, Vector3.up) <= 0.5f;
 
-			if (raycast)
+			if (hitWall)
 			{
 				AkSoundEngine.PostEvent("Play_sfx_Skarner_SkarnerEMovement_wall_exit", gameObject);
 			}
@@ -114,7 +114,7 @@ namespace Skarner
 			}
 
 			// The hit count is passed on because it sets the slam damage.
-			if (isAuthority && ((base.fixedAge >= duration) || (base.fixedAge >= 0.2f && base.inputBank.skill3.justPressed) || raycast))
+			if (isAuthority && ((base.fixedAge >= duration) || (base.fixedAge >= 0.2f && base.inputBank.skill3.justPressed) || hitWall))
 			{
 				outer.SetNextState(new UtilityEnd { hitCount = hits.Count });
 			}
@@ -128,8 +128,8 @@ namespace Skarner
 
 				var value = target.Value;
 
-				var motor = value is CharacterMotor ? (CharacterMotor)value : null;
-				var rigidmotor = value is RigidbodyMotor ? (RigidbodyMotor)value : null;
+				var motor = value as CharacterMotor;
+				var rigidmotor = value as RigidbodyMotor;
 
 				if (motor)
 				{
@@ -220,14 +220,14 @@ namespace Skarner
 			direction = Vector3.Lerp(direction, Utils.GetForwardDirection(GetAimRay().direction), behaviour.turnSmoothing * Time.fixedDeltaTime);
 
 			Vector3 downForce;
-			bool raycast = Physics.Raycast(transform.position, direction, out RaycastHit r, 2f, LayerIndex.world.mask);
-			if (raycast)
+			bool blocked = Physics.Raycast(transform.position, direction, out _, 2f, LayerIndex.world.mask);
+			if (blocked)
 			{
-				downForce = -transform.up * -1f;
+				downForce = transform.up;
 			}
 			else
 			{
-				downForce = -transform.up * 1f;
+				downForce = -transform.up;
 			}
 
 			float minBoost = 1f;
@@ -238,10 +238,10 @@ namespace Skarner
 
 			// The curve rises from 0 to 1 over the first second, so the charge builds up from
 			// standstill.
-			float num4 = speed * speedCoefficient * minBoost * Time.fixedDeltaTime * curve.Evaluate(base.fixedAge / 1f);
+			float moveStep = speed * speedCoefficient * minBoost * Time.fixedDeltaTime * curve.Evaluate(base.fixedAge);
 			
-			base.characterMotor.rootMotion += (direction + downForce) * num4;
-			base.characterMotor.rootMotion += Vector3.down * num4;
+			base.characterMotor.rootMotion += (direction + downForce) * moveStep;
+			base.characterMotor.rootMotion += Vector3.down * moveStep;
 
 			animator.SetFloat("chargeSpeed", Util.Remap(moveSpeedStat, 3f, 30f, behaviour.minMoveSpeed, behaviour.maxMoveSpeed) / mult);
 			animator.SetBool("isGrounded", isGrounded);
@@ -262,16 +262,16 @@ namespace Skarner
 				for (int i = 0; i < this.hits.Count; i++)
 				{
 					var target = this.hits.ElementAt(i);
-					CharacterBody c = target.Key;
+					CharacterBody targetBody = target.Key;
 					var value = target.Value;
-					if (c && value != null)
+					if (targetBody && value != null)
 					{
-						var motor = value is CharacterMotor ? (CharacterMotor)value : null;
+						var motor = value as CharacterMotor;
 
 						// Position is read before unparenting and written back to the kinematic
 						// motor, so the body resumes where it was carried.
-						Vector3 temp = c.transform.position;
-						c.transform.parent = null;
+						Vector3 position = targetBody.transform.position;
+						targetBody.transform.parent = null;
 
 						if (motor)
 						{
@@ -279,7 +279,7 @@ namespace Skarner
 							motor.gameObject.layer = layers[i];
 
 							motor.Motor.RebuildCollidableLayers();
-							motor.Motor.SetPosition(temp, true);
+							motor.Motor.SetPosition(position, true);
 							motor.enabled = true;
 
 						}
@@ -296,8 +296,8 @@ namespace Skarner
 			{
 				Destroy(dashEffect);
 			}
-			AkSoundEngine.StopPlayingID(ID);
-			AkSoundEngine.StopPlayingID(ID2);
+			AkSoundEngine.StopPlayingID(loopSoundID);
+			AkSoundEngine.StopPlayingID(footstepSoundID);
 			animator.SetBool("charging", false);
 			animator.SetTrigger("trigger");
 			base.characterBody.bodyFlags &= ~CharacterBody.BodyFlags.IgnoreFallDamage;
