@@ -18,7 +18,7 @@ namespace Skarner
 	{
 		float duration;
 		float baseDuration = 0.25f;
-		private EntityStateMachine body;
+		private EntityStateMachine bodyStateMachine;
 		public override void OnEnter()
 		{
 			base.OnEnter();
@@ -28,10 +28,10 @@ namespace Skarner
 			base.PlayAnimation("FullBody, Override", "Ult", "Special", duration, 0f);
 			// The EntityStateMachine found by GetComponent is held in Idle during the wind-up and
 			// sent back to its main state in OnExit.
-			body = GetComponent<EntityStateMachine>();
-			if (isAuthority && body)
+			bodyStateMachine = GetComponent<EntityStateMachine>();
+			if (isAuthority && bodyStateMachine)
 			{
-				body.SetNextState(new Idle());
+				bodyStateMachine.SetNextState(new Idle());
 			}
 			base.characterDirection.forward = Utils.GetForwardDirection(base.GetAimRay().direction);
 			AkSoundEngine.PostEvent("Play_sfx_Skarner_SkarnerR_cast", base.gameObject);
@@ -49,7 +49,7 @@ namespace Skarner
 		{
 			if (isAuthority)
 			{
-				body.SetNextStateToMain();
+				bodyStateMachine.SetNextStateToMain();
 			}
 				base.OnExit();
 		}

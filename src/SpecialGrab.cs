@@ -33,7 +33,7 @@ namespace Skarner
 		List<TemporaryOverlayInstance> overlays = new List<TemporaryOverlayInstance>();
 		SBehaviour behaviour;
 
-		uint ID;
+		uint loopSoundID;
 		bool playingSound;
 		public override void OnEnter()
 		{
@@ -42,11 +42,11 @@ namespace Skarner
 			ChildLocator childLocator = GetModelChildLocator();
 			// Skin 3 uses tail muzzles named with a "skin03" prefix. Every other skin uses the
 			// plain names.
-			var i = base.characterBody.skinIndex == 3u ? "skin03" : "";
+			var muzzlePrefix = base.characterBody.skinIndex == 3u ? "skin03" : "";
 			// Order is right, centre, left. The held target at index i is pinned to
 			// tailMuzzles[i], which is why no more than three are held.
-			tailMuzzles = new Transform[] { childLocator.FindChild(i + "RTailMuzzle"), childLocator.FindChild(i + "CTailMuzzle"), childLocator.FindChild(i + "LTailMuzzle") };
-			var r = base.GetAimRay();
+			tailMuzzles = new Transform[] { childLocator.FindChild(muzzlePrefix + "RTailMuzzle"), childLocator.FindChild(muzzlePrefix + "CTailMuzzle"), childLocator.FindChild(muzzlePrefix + "LTailMuzzle") };
+			var aimRay = base.GetAimRay();
 
 			var mult = GetModelTransform().GetComponent<ModelBehaviour>().multCapped;
 
@@ -56,8 +56,8 @@ namespace Skarner
 			{
 				maxAngleFilter = behaviour.maxSpecialSearchAngle * mult,
 				teamMaskFilter = TeamMask.GetEnemyTeams(this.teamComponent.teamIndex),
-				searchOrigin = r.origin,
-				searchDirection = r.direction,
+				searchOrigin = aimRay.origin,
+				searchDirection = aimRay.direction,
 				maxDistanceFilter = behaviour.maxSpecialSearchDistance * mult,
 				filterByLoS = true,
 				filterByDistinctEntity = true,
@@ -109,30 +109,30 @@ namespace Skarner
 					var model = health.body.modelLocator.modelTransform;
 					if (model)
 					{
-						CharacterModel component = model.GetComponent<CharacterModel>();
-						if (component)
+						CharacterModel characterModel = model.GetComponent<CharacterModel>();
+						if (characterModel)
 						{
-							var o = TemporaryOverlayManager.AddOverlay(component.gameObject);
-							o.duration = duration;
-							o.originalMaterial = Prefabs.impaledInner;
-							o.animateShaderAlpha = true;
+							var overlay = TemporaryOverlayManager.AddOverlay(characterModel.gameObject);
+							overlay.duration = duration;
+							overlay.originalMaterial = Prefabs.impaledInner;
+							overlay.animateShaderAlpha = true;
 							// Stays near full alpha until 85% of the duration, then fades. Over 3
 							// s the fade is the last 0.45 s.
-							o.alphaCurve = AnimationCurve.EaseInOut(0f, 1f, 1f, 0f);
-							o.alphaCurve.AddKey(0.85f, 1f);
-							o.destroyComponentOnEnd = true;
-							o.AddToCharacterModel(component);
-							overlays.Add(o);
+							overlay.alphaCurve = AnimationCurve.EaseInOut(0f, 1f, 1f, 0f);
+							overlay.alphaCurve.AddKey(0.85f, 1f);
+							overlay.destroyComponentOnEnd = true;
+							overlay.AddToCharacterModel(characterModel);
+							overlays.Add(overlay);
 
-							o = TemporaryOverlayManager.AddOverlay(component.gameObject);
-							o.duration = duration;
-							o.originalMaterial = Prefabs.impaledOuter;
-							o.animateShaderAlpha = true;
-							o.alphaCurve = AnimationCurve.EaseInOut(0f, 1f, 1f, 0f);
-							o.alphaCurve.AddKey(0.85f, 1f);
-							o.destroyComponentOnEnd = true;
-							o.AddToCharacterModel(component);
-							overlays.Add(o);
+							overlay = TemporaryOverlayManager.AddOverlay(characterModel.gameObject);
+							overlay.duration = duration;
+							overlay.originalMaterial = Prefabs.impaledOuter;
+							overlay.animateShaderAlpha = true;
+							overlay.alphaCurve = AnimationCurve.EaseInOut(0f, 1f, 1f, 0f);
+							overlay.alphaCurve.AddKey(0.85f, 1f);
+							overlay.destroyComponentOnEnd = true;
+							overlay.AddToCharacterModel(characterModel);
+							overlays.Add(overlay);
 						}
 					}
 
@@ -193,8 +193,8 @@ namespace Skarner
 
 				var value = target.Value;
 
-				var motor = value is CharacterMotor ? (CharacterMotor)value : null;
-				var rigidmotor = value is RigidbodyMotor ? (RigidbodyMotor)value : null;
+				var motor = value as CharacterMotor;
+				var rigidmotor = value as RigidbodyMotor;
 
 				// Each tick every held target is snapped to its muzzle with velocity cleared, so
 				// gravity and knockback cannot build up while held.
@@ -218,44 +218,44 @@ namespace Skarner
 			if (hit && !playingSound)
 			{
 				playingSound = true;
-				ID = AkSoundEngine.PostEvent("Play_sfx_Skarner_SkarnerR_buffactivate", base.gameObject);
+				loopSoundID = AkSoundEngine.PostEvent("Play_sfx_Skarner_SkarnerR_buffactivate", base.gameObject);
 			}
 		}
 		public override void OnExit()
 		{
-			AkSoundEngine.StopPlayingID(ID);
+			AkSoundEngine.StopPlayingID(loopSoundID);
 			animator.SetBool("inUlt", false);
 			if (hit)
 			{
-				foreach (var i in overlays)
+				foreach (var overlay in overlays)
 				{
-					i?.Destroy();
+					overlay?.Destroy();
 				}
 				// Every body given the buff in OnEnter loses it, held or not.
-				foreach (var b in buffed)
+				foreach (var buffedBody in buffed)
 				{
-					if (b)
+					if (buffedBody)
 					{
-						b.RemoveBuff(Prefabs.dmgBuff);
+						buffedBody.RemoveBuff(Prefabs.dmgBuff);
 					}
 				}
 				for (int i = 0; i < this.hits.Count; i++)
 				{
 					var target = this.hits.ElementAt(i);
 					var value = target.Value;
-					var motor = value is CharacterMotor ? (CharacterMotor)value : null;
-					var rigidmotor = value is RigidbodyMotor ? (RigidbodyMotor)value : null;
+					var motor = value as CharacterMotor;
+					var rigidmotor = value as RigidbodyMotor;
 
-					CharacterBody c = target.Key;
+					CharacterBody targetBody = target.Key;
 
-					if (c && value != null)
+					if (targetBody && value != null)
 					{
 						if (motor)
 						{
 							motor.disableAirControlUntilCollision = false;
-							// Restores the saved layer, or layer 8 when no layer was saved at this
-							// index.
-							motor.gameObject.layer = (layers.Count > i) ? layers[i] : 8;
+							// Restores the saved layer, or the body layer when no layer was saved at
+							// this index.
+							motor.gameObject.layer = (layers.Count > i) ? layers[i] : LayerIndex.body.intVal;
 							motor.Motor.RebuildCollidableLayers();
 
 							// The throw adds aim direction × behaviour.force to the current
