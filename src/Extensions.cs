@@ -10,8 +10,8 @@ namespace Skarner {
 			// after the first match, relying on the earlier distinct-entity filter.
 			for (int i = s.searchData.candidatesCount - 1; i >= 0; i--)
 			{
-				ref var refer = ref s.searchData.GetCandidate(i);
-				if (refer.hurtBox && refer.hurtBox.healthComponent && refer.hurtBox.healthComponent.gameObject == g)
+				ref var candidate = ref s.searchData.GetCandidate(i);
+				if (candidate.hurtBox && candidate.hurtBox.healthComponent && candidate.hurtBox.healthComponent.gameObject == g)
 				{
 					s.searchData.RemoveCandidate(i);
 					break;

@@ -33,7 +33,7 @@ namespace Skarner
             {
                 damageInfo.damage *= 1.2f;
             }
-            orig.Invoke(self, damageInfo);
+            orig(self, damageInfo);
         }
         private static void GlobalEventManager_onServerDamageDealt(DamageReport damageReport)
         {

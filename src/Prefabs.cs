@@ -80,15 +80,15 @@ namespace Skarner
 
             shieldEffect = Instantiate(Assets.Load<GameObject>("ReflectShield"), "ShieldEffect", false);
             // A copy again, so the Engi defense matrix material keeps its own look.
-            Material mat4 = UnityEngine.Object.Instantiate<Material>(Load<Material>("RoR2/Base/Engi/matDefenseMatrix.mat"));
-            mat4.SetColor("_TintColor", new Color32(255, 204, 120, 255));
-            mat4.SetTexture("_RemapTex", Assets.Load<Texture2D>("shieldRamp"));
-            mat4.SetTexture("_Cloud1Tex", Load<Texture2D>("RoR2/Base/Imp/texImpSwipeMask.png"));
-            mat4.SetTextureScale("_Cloud1Tex", Vector2.one * 22f);
-            mat4.SetFloat("_SoftPower", 0);
-            mat4.SetFloat("_Boost", 0.6f);
-            mat4.SetFloat("_RimPower", 2.4f);
-            shieldEffect.GetComponentInChildren<ParticleSystemRenderer>().material = mat4;
+            Material shieldMat = UnityEngine.Object.Instantiate<Material>(Load<Material>("RoR2/Base/Engi/matDefenseMatrix.mat"));
+            shieldMat.SetColor("_TintColor", new Color32(255, 204, 120, 255));
+            shieldMat.SetTexture("_RemapTex", Assets.Load<Texture2D>("shieldRamp"));
+            shieldMat.SetTexture("_Cloud1Tex", Load<Texture2D>("RoR2/Base/Imp/texImpSwipeMask.png"));
+            shieldMat.SetTextureScale("_Cloud1Tex", Vector2.one * 22f);
+            shieldMat.SetFloat("_SoftPower", 0);
+            shieldMat.SetFloat("_Boost", 0.6f);
+            shieldMat.SetFloat("_RimPower", 2.4f);
+            shieldEffect.GetComponentInChildren<ParticleSystemRenderer>().material = shieldMat;
             shieldEffect.AddComponent<ShieldEffectBehaviour>();
 
             slashFXR = Instantiate(Assets.Load<GameObject>("SlashFXR"), "SlashFXR", false);
@@ -114,14 +114,14 @@ namespace Skarner
             jumpImpactDecalEffect.transform.localScale = Vector3.one * 4.5f;
             UnityEngine.Object.Destroy(jumpImpactDecalEffect.GetComponent<AlignToNormal>());
 
-            AnimateShaderAlpha ala = jumpImpactDecalEffect.GetComponent<AnimateShaderAlpha>();
-            ala.timeMax = 6;
-            ala.disableOnEnd = false;
-            ala.destroyOnEnd = true;
+            AnimateShaderAlpha alphaAnimation = jumpImpactDecalEffect.GetComponent<AnimateShaderAlpha>();
+            alphaAnimation.timeMax = 6;
+            alphaAnimation.disableOnEnd = false;
+            alphaAnimation.destroyOnEnd = true;
             // The fade runs over 6 s. The extra key holds alpha at 1 until 85% (about 5.1 s), then
             // it drops to 0 over the last 0.9 s.
-            ala.alphaCurve = AnimationCurve.EaseInOut(0f, 1f, 1f, 0f);
-            ala.alphaCurve.AddKey(0.85f, 1);
+            alphaAnimation.alphaCurve = AnimationCurve.EaseInOut(0f, 1f, 1f, 0f);
+            alphaAnimation.alphaCurve.AddKey(0.85f, 1);
 
             // Only the decal should show, so the spawn particles are switched off.
             foreach (ParticleSystem particle in jumpImpactDecalEffect.GetComponentsInChildren<ParticleSystem>())

@@ -19,7 +19,7 @@ namespace Skarner
         private SBehaviour behaviour;
         private BoulderProjectile boulder;
         private Animator animator;
-        private bool spawnedProjecitle;
+        private bool spawnedProjectile;
         private float damageCoefficient = 3.6f;
         private bool hasFired = false;
         private Vector3 fwEffectPos;
@@ -51,9 +51,9 @@ namespace Skarner
             base.FixedUpdate();
             // This runs once, at 10% of the duration (0.12 s at attack speed 1). Only the
             // authority fires the projectile. The decal and sounds play on every copy.
-            if (!spawnedProjecitle && fixedAge >= duration * 0.1f)
+            if (!spawnedProjectile && fixedAge >= duration * 0.1f)
             {
-                spawnedProjecitle = true;
+                spawnedProjectile = true;
 
                 if (isAuthority)
                 {
@@ -72,7 +72,7 @@ namespace Skarner
                 AkSoundEngine.PostEvent("Play_sfx_SkarnerQRockAttack_OnCast", base.gameObject);
             }
             // Polled every tick until SBehaviour exposes the spawned boulder.
-            if (spawnedProjecitle && !boulder)
+            if (spawnedProjectile && !boulder)
             {
                 boulder = behaviour.boulder;
             }

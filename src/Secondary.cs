@@ -81,7 +81,7 @@ namespace Skarner
                     baseForce = 2000f,
                     teamIndex = teamComponent.teamIndex,
                     crit = RollCrit(),
-                    damageType = (DamageType)DamageType.Stun1s | DamageTypeCombo.GenericSecondary,
+                    damageType = DamageType.Stun1s | DamageTypeCombo.GenericSecondary,
                     falloffModel = BlastAttack.FalloffModel.None,
                     procCoefficient = 1f,
                     radius = 18f * mult,

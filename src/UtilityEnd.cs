@@ -59,7 +59,7 @@ namespace Skarner
 				{
 
 					// No falloff: every target within 18 × mult takes full damage and a 1 s stun.
-					var AOE = new BlastAttack
+					var blast = new BlastAttack
 					{
 						attacker = this.gameObject,
 						baseDamage = this.damageStat * blastDamageCoefficient,
@@ -73,8 +73,8 @@ namespace Skarner
 						attackerFiltering = AttackerFiltering.NeverHitSelf,
 						teamIndex = teamComponent.teamIndex,
 					};
-					DamageAPI.AddModdedDamageType(AOE, Prefabs.quakeDMG);
-					AOE.Fire();
+					DamageAPI.AddModdedDamageType(blast, Prefabs.quakeDMG);
+					blast.Fire();
 				}
 			}
 		}
